@@ -10,6 +10,8 @@ using BoneLib.BoneMenu;
 using Il2CppInterop.Runtime;
 using Il2CppSLZ.Marrow;
 
+[assembly: MelonInfo(typeof(QuestOptimizer.Main), "Quest Optimizer", QuestOptimizer.Main.Version, null)]
+
 namespace QuestOptimizer
 {
     public class Main : MelonMod
