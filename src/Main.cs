@@ -165,8 +165,8 @@ namespace QuestOptimizer
             // preferences file holds.
             float floor = Math.Min(Math.Clamp(MinResolution.Value, .5f, 1f), top);
             // A negative scale means none is chosen yet. Restore sets it back to -1, so the next
-            // start begins at the top.
-            if (_scale < 0f) _scale = top;
+            // start begins at the top, written to the asset.
+            if (_scale < 0f) SetScale(top);
 
             if (!AutoRes.Value) { SetScale(top); return; }
 
