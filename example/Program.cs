@@ -16,6 +16,8 @@ Print($"After {seconds} s of {ms} ms frames:");
 Level.Press("Optimize");
 Level.Run(ms / 1000f, ms);
 Print("With Optimize off:");
+// and on again, so that the saved preferences are as they were.
+Level.Press("Optimize");
 
 void Print(string title)
 {
