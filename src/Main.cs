@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using MelonLoader;
 using UnityEngine;
@@ -418,7 +419,7 @@ namespace QuestOptimizer
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 if (!asm.GetName().Name.Contains("Oculus")) continue;
-                try { t = System.Linq.Enumerable.FirstOrDefault(asm.GetTypes(), x => x.Name == name); }
+                try { t = asm.GetTypes().FirstOrDefault(x => x.Name == name); }
                 catch { t = null; }   // e.g. ReflectionTypeLoadException - no type to read
                 if (t != null) break;
             }
