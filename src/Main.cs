@@ -104,9 +104,9 @@ namespace QuestOptimizer
             page.CreateBool("Cheaper Players (Fusion)", Color.white, Players.Value, v => { Players.Value = v; Changed(); });
             // Clamped so a stored number outside the enum can't make an undefined value.
             page.CreateEnum("Foveation", Color.white, (Foveation)Math.Clamp(Fov.Value, 0, 5),
-                (Action<Enum>)(v => { Fov.Value = Convert.ToInt32(v); _headsetDone = false; Save(); }));
+                v => { Fov.Value = Convert.ToInt32(v); _headsetDone = false; Save(); });
             page.CreateEnum("Refresh Rate", Color.white, (Refresh)Math.Clamp(Hz.Value, 0, 4),
-                (Action<Enum>)(v => { Hz.Value = Convert.ToInt32(v); _headsetDone = false; Save(); }));
+                v => { Hz.Value = Convert.ToInt32(v); _headsetDone = false; Save(); });
         }
 
         static void Save() => _prefs.SaveToFile(false);
